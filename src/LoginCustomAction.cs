@@ -23,10 +23,11 @@ namespace LoginCustomAction
             string username = Context.Parameters["username"];
             string password = Context.Parameters["password"];
             string hashed = CalculateSHA1(username + "|" + password);
+            string api = Context.Parameters["api"] ?? "https://freedns.afraid.org/api/";
             ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
             var client = new WebClient();
             var enc = new UTF8Encoding();
-            var generatedUserDefinedConfigfileName = enc.GetString(client.DownloadData("https://freedns.afraid.org/api/?action=getdyndns&sha=" + hashed + "&style=xml"));
+            var generatedUserDefinedConfigfileName = enc.GetString(client.DownloadData(api + "?action=getdyndns&sha=" + hashed + "&style=xml"));
 
             if (generatedUserDefinedConfigfileName.Trim().Contains("ERROR: Could not authenticate"))
             {
