@@ -15,18 +15,15 @@ namespace LoginCustomAction
                 int equals = arg.IndexOf('=');
                 action.Context.Parameters[arg.Substring(1, equals - 1)] = arg.Substring(equals + 1);
             }
-            var state = new Hashtable();
             try
             {
-                action.Install(state);
+                action.Install(new Hashtable());
             }
             catch (Exception e)
             {
-                action.Rollback(state);
                 Console.WriteLine(e.Message);
                 return 1;
             }
-            action.Commit(state);
             return 0;
         }
     }

@@ -43,6 +43,7 @@ namespace LoginCustomAction
                 string freeDNSUpdateConfigFilename = Path.Combine(path, "FreeDNSUpdateService.exe");
                 var freeDnsUpdateConfigFile =ConfigurationManager.OpenExeConfiguration(freeDNSUpdateConfigFilename);
                                
+                freeDnsUpdateConfigFile.AppSettings.Settings.Clear();
                 freeDnsUpdateConfigFile.AppSettings.Settings.Add("FreeDNSUserName", username);
                 freeDnsUpdateConfigFile.AppSettings.Settings.Add("FreeDNSPassword", password);
                 freeDnsUpdateConfigFile.AppSettings.Settings.Add("MonitorizationInterval", "10");

@@ -45,6 +45,7 @@ namespace LoginCustomAction.Tests
         {
             action.Context.Parameters["password"] = "s3cret";
             action.Install(new Hashtable());
+            action.Install(new Hashtable());
 
             var settings = ConfigurationManager.OpenExeConfiguration(service).AppSettings.Settings;
             Assert.Equal("alice", settings["FreeDNSUserName"].Value);
