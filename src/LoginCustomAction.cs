@@ -27,16 +27,16 @@ namespace LoginCustomAction
             ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
             var client = new WebClient();
             var enc = new UTF8Encoding();
-            var generatedUserDefinedConfigfileName = enc.GetString(client.DownloadData(api + "?action=getdyndns&sha=" + hashed + "&style=xml"));
+            var response = enc.GetString(client.DownloadData(api + "?action=getdyndns&sha=" + hashed + "&style=xml"));
 
-            if (generatedUserDefinedConfigfileName.Trim().Contains("ERROR: Could not authenticate"))
+            if (response.Trim().Contains("ERROR: Could not authenticate"))
             {
                 throw new InstallException("ERROR: Could not authenticate into FreeDNS");
             }
             else
             {
                 XmlDocument xml = new XmlDocument();
-                xml.LoadXml(generatedUserDefinedConfigfileName);
+                xml.LoadXml(response);
 
                 string path = Context.Parameters["path"];
                                      
