@@ -26,8 +26,7 @@ namespace LoginCustomAction
             string api = Context.Parameters["api"] ?? "https://freedns.afraid.org/api/";
             ServicePointManager.SecurityProtocol |= SecurityProtocolType.Tls12;
             var client = new WebClient();
-            var enc = new UTF8Encoding();
-            var response = enc.GetString(client.DownloadData(api + "?action=getdyndns&sha=" + hashed + "&style=xml"));
+            var response = Encoding.UTF8.GetString(client.DownloadData(api + "?action=getdyndns&sha=" + hashed + "&style=xml"));
 
             if (response.Trim().Contains("ERROR: Could not authenticate"))
             {
